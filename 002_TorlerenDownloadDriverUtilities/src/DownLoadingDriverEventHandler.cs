@@ -1,0 +1,4 @@
+namespace Torleren.DownloadDriverUtilities
+{
+    public delegate void DownLoadingDriverEventHandler( object sender, DownLoadingDriverEventArgs e );
+}
