@@ -303,17 +303,17 @@ namespace DriverDownload
             BannerUserControl previousBanner = null;
             Torleren.DownloadDriverUtilities.VersionDifference[] versionOrder = new Torleren.DownloadDriverUtilities.VersionDifference[4];
             if (appSettingsManager.GetValue("DisplayRecommended", string.Empty) == "Checked")
-                versionOrder[0] = Torleren.DownloadDriverUtilities.VersionDifference.TORLEREN_RECOMMENDED;
+                versionOrder[0] = Torleren.DownloadDriverUtilities.VersionDifference.NotInstalled;
             if (appSettingsManager.GetValue("DisplayNew", string.Empty) == "Checked")
-                versionOrder[1] = Torleren.DownloadDriverUtilities.VersionDifference.NEW_VERSION_AVAILABLE;
+                versionOrder[1] = Torleren.DownloadDriverUtilities.VersionDifference.RemoteIsLatest;
             if (appSettingsManager.GetValue("DisplayInstalled", string.Empty) == "Checked")
-                versionOrder[2] = Torleren.DownloadDriverUtilities.VersionDifference.ALREADY_INSTALLED;
+                versionOrder[2] = Torleren.DownloadDriverUtilities.VersionDifference.LocalIsLatest;
             if (appSettingsManager.GetValue("DisplayBetas", string.Empty) == "Checked")
-                versionOrder[3] = Torleren.DownloadDriverUtilities.VersionDifference.BETA_VERSION_AVAILABLE;
+                versionOrder[3] = Torleren.DownloadDriverUtilities.VersionDifference.LocalIsBeta;
 
             for (int i = 0; i < 4; i++)
             {
-                if (versionOrder[i] != Torleren.DownloadDriverUtilities.VersionDifference.NONE)
+                if (versionOrder[i] != Torleren.DownloadDriverUtilities.VersionDifference.Invalid)
                 {
                     int driversInBanner = 0;
                     foreach (Torleren.DownloadDriverUtilities.DriverInformation driverInformation in detailsCollection.DriverDetails)
@@ -342,7 +342,7 @@ namespace DriverDownload
                     }
                     if (i == 0)
                     {
-                        if (driversInBanner == 0 && versionOrder[2] == Torleren.DownloadDriverUtilities.VersionDifference.NONE)
+                        if (driversInBanner == 0 && versionOrder[2] == Torleren.DownloadDriverUtilities.VersionDifference.Invalid)
                         {
                             // No new drivers show the uptodate banner.
                             UpToDateBannerUserControl uptoDate = new UpToDateBannerUserControl();
@@ -497,7 +497,7 @@ namespace DriverDownload
 
         private void editDetails_Click(object sender, System.EventArgs e)
         {
-            EditDetailsForm editDetailsForm = new EditDetailsForm();
+            EnterUserAccount editDetailsForm = new EnterUserAccount();
             if (editDetailsForm.ShowDialog(this) == DialogResult.OK)
             {
                 _userName = editDetailsForm.UserName;

@@ -184,7 +184,7 @@ namespace Torleren.DownloadDriverUtilities
 
 			// GetAttribute returns an empty string when the attribute is absent. So a key with no
 			// value yields "" rather than an exception; only a missing key throws.
-			return ((XmlElement)settingElementNode).GetAttribute("value");
+			return this.decodeCommas(((XmlElement)settingElementNode).GetAttribute("value"));
 		}
 		
 		/// <summary>
@@ -209,7 +209,7 @@ namespace Torleren.DownloadDriverUtilities
 				// element itself is missing.
 				if (settingValue != null)
 				{
-					value = settingValue;
+					value = this.decodeCommas(settingValue);
 				}
 			}
 
@@ -244,9 +244,7 @@ namespace Torleren.DownloadDriverUtilities
 
 			if (strValues != null)
 			{
-				// Entries that fail conversion stay null in the result, so the array length always
-				// equals the stored value count.
-				object[] retValues = new object[strValues.Length];
+				System.Collections.ArrayList retValues = new System.Collections.ArrayList();
 
 				for (int i = 0; i < strValues.Length; i++)
 				{
@@ -254,7 +252,7 @@ namespace Torleren.DownloadDriverUtilities
 					{
 						// Only FormatException is skipped. Other conversion errors, such as
 						// InvalidCastException, propagate to the caller.
-						retValues[i] = Convert.ChangeType(strValues[i], type);
+						retValues.Add(Convert.ChangeType(strValues[i], type));
 					}
 					catch(FormatException)
 					{
@@ -262,7 +260,7 @@ namespace Torleren.DownloadDriverUtilities
 					}
 				}
 
-				return retValues;
+				return retValues.ToArray();
 			}
 
 			throw new ConfigurationErrorsException(
@@ -381,7 +379,7 @@ namespace Torleren.DownloadDriverUtilities
 				XmlElement elem = getSettingsElement(settingName);
 				// The existing raw value is kept and the new item is appended. For example, "a,b"
 				// plus "c" becomes "a,b,c".
-				elem.SetAttribute("value", this.GetValue(settingName) + "," + this.encodeCommas(valueToAddString.Trim()));
+				elem.SetAttribute("value", elem.GetAttribute("value") + "," + this.encodeCommas(valueToAddString.Trim()));
 				modified = true;
 			}
 			else
@@ -667,7 +665,7 @@ namespace Torleren.DownloadDriverUtilities
 				}
 				else 
 				{
-					return attrValue.Split(',');
+					return this.decodeCommas(attrValue.Split(','));
 				}
 			} 
 
@@ -692,9 +690,8 @@ namespace Torleren.DownloadDriverUtilities
 
 		private string decodeCommas(string valueString)
 		{
-			// Decoding turns the marker into a comma followed by a space, so a decoded value
-			// differs from the original by that space.
-			return valueString.Replace("&amp;comma;",", ");
+			// Decoding turns the marker back into the comma it stands for.
+			return valueString.Replace("&amp;comma;",",");
 		}
 
 		private string[] decodeCommas(string[] valueStrings)

@@ -299,6 +299,10 @@ namespace Torleren.DownloadDriverUtilities
 			// If no download folder is stored, explorer starts with an empty argument.
 			myProcess.StartInfo.Arguments = settingsManager.GetValue("DownloadDriverLocation",string.Empty);
 			myProcess.Start();
+			if (timer != null)
+			{
+				timer.Dispose();
+			}
 			this.Close();
 		}
 

@@ -1,0 +1,4 @@
+namespace DriverDownload
+{
+    public delegate void ExpandEventHandler(object sender, ExpandEventArgs e);
+}

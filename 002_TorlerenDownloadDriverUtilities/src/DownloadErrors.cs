@@ -1,0 +1,10 @@
+namespace Torleren.DownloadDriverUtilities
+{
+    /// <summary>
+    /// Values of DriverDetailsCollection.DownloadError.
+    /// </summary>
+    public class DownloadErrors
+    {
+        public const int NO_ERROR = 0;
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Torleren.DownloadDriverUtilities;
+using Torleren.Security;
+using Xunit;
+
+namespace DriverDownload.Tests
+{
+    /// <summary>
+    /// Scan PC against the stand-ins: the driver portal (stubs/portal), the sample installation
+    /// (stubs/install.txt) found through the registry and its INI, and the dBASE ODBC driver.
+    /// </summary>
+    public class ScanTests
+    {
+        private static DriverUpdateForm scan(string userName, string password)
+        {
+            AppSettingsManager settings = AppSettingsManager.GetInstance();
+            settings.SetValue("UserName", Encryption.EncryptData(userName));
+            settings.SetValue("UserPassword", Encryption.EncryptData(password));
+            DriverUpdateForm form = new DriverUpdateForm();
+            form.Show();
+            using (Dialogs dialogs = new Dialogs(dialog => { if (!(dialog is DownloadListProgressForm)) dialog.Close(); }))
+            {
+                ((Button)form.Controls["checkUpdatesButton"]).PerformClick();
+                Assert.All(dialogs.Opened, dialog => Assert.IsType<DownloadListProgressForm>(dialog));
+            }
+            return form;
+        }
+
+        [Fact]
+        public void ScanPcShowsThePortalsDriversInTheirBannersWithTheirLocalVersions()
+        {
+            using (DriverUpdateForm form = scan("demo", "demo-password"))
+            {
+                var banners = form.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>().Select(banner =>
+                    banner.Controls[0].Text + ": " + string.Join(", ", banner.Controls.OfType<DriverDescriptionUserControl>().Select(row => row.DriverDetails.Name + " " + row.DriverDetails.LocalVersion)));
+                Assert.Equal(new[] {
+                    "Recommended drivers not installed: ABB , ALLENBRADLEY ",
+                    "New versions available: MODBUS 7.01.02.001",
+                    "Beta versions installed: SIEMENS 2.05.00.000" }, banners);
+                Assert.Equal(Color.Black, form.Controls["downloadLabel"].ForeColor);
+                Assert.Equal("The driver portal lists 5 drivers.", form.Controls["downloadLabel"].Text);
+                Assert.True(form.Controls["downloadDriversButton"].Visible);
+            }
+        }
+
+        [Fact]
+        public void ScanPcWithAWrongPasswordShowsThePortalsRefusalInRed()
+        {
+            using (DriverUpdateForm form = scan("demo", "wrong"))
+            {
+                Assert.Equal(Color.Red, form.Controls["downloadLabel"].ForeColor);
+                Assert.Equal("The login name or password is not correct.", form.Controls["downloadLabel"].Text);
+                Assert.Empty(form.Controls["driverDescriptionsPanel"].Controls);
+            }
+        }
+
+        [Fact]
+        public void InstallIsFoundThroughTheRegistryAndItsIniAndRemembered()
+        {
+            AppSettingsManager settings = AppSettingsManager.GetInstance();
+            settings.SetValue("TorlerenInstall", string.Empty);
+            string path = DriverFileInformation.TorlerenInstallPath();
+            Assert.EndsWith(@"install\bin", path);
+            Assert.True(File.Exists(Path.Combine(path, "torleren32.exe")));
+            Assert.Equal(path, settings.GetValue("TorlerenInstall"));
+        }
+
+        [Fact]
+        public void DatabaseReaderReadsTheTagsAndReportsAMissingFolderOrTable()
+        {
+            DataSet protdir = new DatabaseReader(DriverFileInformation.TorlerenInstallPath()).ReadDataSet();
+            Assert.Equal(new[] { "MODBUS1", "OMRON", "SIEMENS2" }, protdir.Tables[0].Rows.Cast<DataRow>().Select(row => (string)row["Tag"]));
+
+            string empty = Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "empty")).FullName;
+            ArgumentException missing = Assert.Throws<ArgumentException>(() => new DatabaseReader(Path.Combine(empty, "missing")));
+            Assert.Equal("The Torleren SCADA installation folder could not be found.", missing.Message);
+            Exception noTable = Assert.Throws<Exception>(() => new DatabaseReader(empty).ReadDataSet());
+            Assert.StartsWith("The Torleren SCADA driver database could not be read.\n", noTable.Message);
+            Assert.Contains("PROTDIR", noTable.Message);
+        }
+
+        [Fact]
+        public void DriversToBeUpgradedGivesEachVersionDifference()
+        {
+            string[] namesAndVersions = { "ABB 1.02.00.010", "MODBUS v7.01.02.003", "OMRON 3.00.00.005", "SIEMENS 2.04.00.000" };
+            DriverDetailsCollection details = new DriverDetailsCollection();
+            details.DriverDetails = namesAndVersions.Select(text => text.Split(' ')).Select(driver => new DriverInformation { Name = driver[0], Version = driver[1] }).ToArray();
+            DataSet protdir = new DatabaseReader(DriverFileInformation.TorlerenInstallPath()).ReadDataSet();
+            DriverFileInformation.DriversToBeUpgraded(protdir, details);
+            Assert.Equal(new[] { VersionDifference.NotInstalled, VersionDifference.RemoteIsLatest, VersionDifference.LocalIsLatest, VersionDifference.LocalIsBeta },
+                details.DriverDetails.Select(driver => driver.Difference).ToArray());
+            Assert.Equal(new[] { null, "7.01.02.001", "3.00.00.005", "2.05.00.000" }, details.DriverDetails.Select(driver => driver.LocalVersion));
+        }
+    }
+}
