@@ -49,6 +49,53 @@ namespace DriverDownload.Tests
         }
 
         [Fact]
+        public void ProceedWarnsWithNothingTickedThenDownloadsTheTickedDriversAndOpensTheFolder()
+        {
+            string downloads = Path.Combine(Environment.CurrentDirectory, "proceed");
+            if (Directory.Exists(downloads))
+            {
+                Directory.Delete(downloads, true);
+            }
+            AppSettingsManager.GetInstance().SetValue("DownloadDriverLocation", downloads);
+            using (DriverUpdateForm form = scan("demo", "demo-password"))
+            using (Dialogs dialogs = new Dialogs(answerDownloadDialogs))
+            {
+                Button proceed = (Button)form.Controls["downloadDriversButton"];
+                proceed.PerformClick();
+                DriverDescriptionUserControl modbus = form.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>()
+                    .SelectMany(banner => banner.Controls.OfType<DriverDescriptionUserControl>()).Single(row => row.DriverDetails.Name == "MODBUS");
+                ((CheckBox)modbus.Controls["selectedCheckBox"]).Checked = true;
+                proceed.PerformClick();
+                Assert.Equal("Select the drivers to download.", Dialogs.Text(dialogs.Opened[0]));
+                Assert.Equal(new[] { typeof(DownloadEstimateForm), typeof(DownloadDriverProgressForm) }, dialogs.Opened.Skip(1).Select(dialog => dialog.GetType()));
+                Assert.Equal("Driver package stand-in: MODBUS 7.01.02.003\n", File.ReadAllText(Path.Combine(downloads, "MODBUS.pkg")));
+                Assert.Empty(form.Controls["driverDescriptionsPanel"].Controls);
+            }
+        }
+
+        /// <summary>OK to the estimate; Open Folder once the progress dialog has downloaded; closes the rest.</summary>
+        private static void answerDownloadDialogs(Form dialog)
+        {
+            Button openFolder = dialog.Controls["openFolderButton"] as Button;
+            if (dialog is DownloadEstimateForm)
+            {
+                dialog.DialogResult = DialogResult.OK;
+            }
+            else if (openFolder == null)
+            {
+                dialog.Close();
+            }
+            else if (openFolder.Enabled)
+            {
+                openFolder.PerformClick();
+            }
+            else
+            {
+                openFolder.EnabledChanged += delegate { openFolder.PerformClick(); };
+            }
+        }
+
+        [Fact]
         public void ScanPcWithAWrongPasswordShowsThePortalsRefusalInRed()
         {
             using (DriverUpdateForm form = scan("demo", "wrong"))
