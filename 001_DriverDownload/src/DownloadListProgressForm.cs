@@ -88,6 +88,7 @@ namespace DriverDownload
             // 
             this.CancelButton = this.cancelButton;
             this.ClientSize = new System.Drawing.Size(416, 108);
+            this.ControlBox = false;
             this.Controls.Add(this.cancelButton);
             this.Controls.Add(this.progressBar);
             this.Controls.Add(this.downloadingLabel);

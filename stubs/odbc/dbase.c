@@ -3,11 +3,10 @@
  * a small unixODBC driver. It takes the folder from the connection string's DBQ (backslashes are
  * folder separators) and answers "SELECT * FROM name[.anything]" from the dBASE III file name.dbf in
  * that folder, the name matched without regard to case. Every field comes back as text with its
- * trailing blanks removed, as the Windows driver returns character fields. Only the calls that
- * OdbcConnection.Open and OdbcDataAdapter.Fill reach are implemented (SQLGetDiagField only because
- * unixODBC reads a driver's errors through SQLGetDiagRec only when the driver has both).
+ * trailing blanks removed, as the Windows driver returns character fields (other fields also lose
+ * their leading blanks). Only the calls that OdbcConnection.Open and OdbcDataAdapter.Fill reach are
+ * implemented, and SQLGetDiagField, without which unixODBC does not read a driver's SQLGetDiagRec.
  */
-#include <ctype.h>
 #include <dirent.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -19,7 +18,7 @@
 typedef struct { char state[6]; char message[1100]; int pending; } Diag;
 typedef struct { Diag diag; } Env;
 typedef struct { Diag diag; char folder[1024]; } Dbc;
-typedef struct { char name[11]; int offset, length; } Column;
+typedef struct { char name[11], type; int offset, length; } Column;
 typedef struct
 {
     Diag diag;
@@ -172,6 +171,7 @@ SQLRETURN SQL_API SQLExecDirect(SQLHSTMT handle, SQLCHAR *query, SQLINTEGER quer
     {
         unsigned char *field = stmt->data + 32 + 32 * stmt->columns;
         memcpy(stmt->column[stmt->columns].name, field, 10);
+        stmt->column[stmt->columns].type = (char)field[11];
         stmt->column[stmt->columns].offset = offset;
         stmt->column[stmt->columns].length = field[16];
         offset += field[16];
@@ -236,7 +236,7 @@ SQLRETURN SQL_API SQLGetData(SQLHSTMT handle, SQLUSMALLINT number, SQLSMALLINT t
     value = stmt->data + stmt->headerLength + stmt->record * stmt->recordLength + column->offset;
     count = column->length;
     while (count > 0 && (value[count - 1] == ' ' || value[count - 1] == 0)) count--;
-    while (count > 0 && value[0] == ' ') value++, count--;
+    while (column->type != 'C' && count > 0 && value[0] == ' ') value++, count--;
     if (stmt->readOffset[number - 1] > 0 && stmt->readOffset[number - 1] >= count) return SQL_NO_DATA;
     value += stmt->readOffset[number - 1];
     left = count - stmt->readOffset[number - 1];
