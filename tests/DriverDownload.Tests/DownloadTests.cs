@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Torleren.DownloadDriverUtilities;
 using Xunit;
 
@@ -9,25 +8,14 @@ namespace DriverDownload.Tests
 {
     public class DownloadTests
     {
-        private static DriverDetailsCollection drivers(params string[] nameReferenceAndDifference)
+        /// <summary>A download of these drivers cancelled before its first one, then the next start of the program.</summary>
+        private static DriverUpdateForm startAfterCancel(params string[] namesAndDifferences)
         {
             DriverDetailsCollection details = new DriverDetailsCollection();
             details.DownloadDescription = "The driver download was interrupted.";
-            details.DriverDetails = nameReferenceAndDifference.Select(text => text.Split(' ')).Select(driver => new DriverInformation {
-                Name = driver[0], Reference = driver[1], Difference = (VersionDifference)Enum.Parse(typeof(VersionDifference), driver[2]),
-                FileName = driver[0] + ".pkg", FileSize = "44" }).ToArray();
-            string downloads = Path.Combine(Environment.CurrentDirectory, "downloads");
-            if (Directory.Exists(downloads))
-            {
-                Directory.Delete(downloads, true);
-            }
-            AppSettingsManager.GetInstance().SetValue("DownloadDriverLocation", downloads);
-            return details;
-        }
-
-        /// <summary>A download cancelled before its first driver, then the next start of the program.</summary>
-        private static DriverUpdateForm startAfterCancel(DriverDetailsCollection details)
-        {
+            details.DriverDetails = namesAndDifferences.Select(text => text.Split(' ')).Select(driver => new DriverInformation {
+                Name = driver[0], Difference = (VersionDifference)Enum.Parse(typeof(VersionDifference), driver[1]) }).ToArray();
+            AppSettingsManager.GetInstance().SetValue("DownloadDriverLocation", Path.Combine(Environment.CurrentDirectory, "downloads"));
             DownLoadDriver download = new DownLoadDriver(details);
             download.DownLoadCancelled = true;
             download.DownLoadDrivers();
@@ -35,21 +23,9 @@ namespace DriverDownload.Tests
         }
 
         [Fact]
-        public void DownloadSavesThePackagesAndClearsItsProgressFile()
-        {
-            DownLoadDriver download = new DownLoadDriver(drivers("MODBUS 1041 RemoteIsLatest", "ABB 1038 NotInstalled"));
-            download.DownLoadDrivers();
-            Assert.True(download.DownLoadComplete);
-            Assert.False(File.Exists(Path.Combine(Environment.CurrentDirectory, DownLoadDriver.DownLoadProgressFileName)));
-            string downloads = Path.Combine(Environment.CurrentDirectory, "downloads");
-            Assert.Equal("Driver package stand-in: MODBUS 7.01.02.003\n", File.ReadAllText(Path.Combine(downloads, "MODBUS.pkg")));
-            Assert.Equal("Driver package stand-in: ABB 1.02.00.010\n", File.ReadAllText(Path.Combine(downloads, "ABB.pkg")));
-        }
-
-        [Fact]
         public void NextStartOffersTheDriversOfACancelledDownloadSelected()
         {
-            using (DriverUpdateForm form = startAfterCancel(drivers("MODBUS 1041 RemoteIsLatest", "ABB 1038 NotInstalled")))
+            using (DriverUpdateForm form = startAfterCancel("MODBUS RemoteIsLatest", "ABB NotInstalled"))
             {
                 var rows = form.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>().SelectMany(banner => banner.Controls.OfType<DriverDescriptionUserControl>());
                 Assert.Equal(new[] { "ABB", "MODBUS" }, rows.Select(row => row.DriverDetails.Name));
@@ -62,7 +38,7 @@ namespace DriverDownload.Tests
         [Fact]
         public void BannerHeadingCollapsesAndExpandsItsGroupAndTheFormMovesWhatLiesBelow()
         {
-            using (DriverUpdateForm form = startAfterCancel(drivers("ABB 1038 NotInstalled", "ALLENBRADLEY 1040 NotInstalled", "MODBUS 1041 RemoteIsLatest")))
+            using (DriverUpdateForm form = startAfterCancel("ABB NotInstalled", "ALLENBRADLEY NotInstalled", "MODBUS RemoteIsLatest"))
             {
                 BannerUserControl[] banners = form.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>().ToArray();
                 Assert.Equal(20 + 2 * 56, banners[1].Top);

@@ -69,6 +69,7 @@ namespace DriverDownload.Tests
                 Assert.Equal("Select the drivers to download.", Dialogs.Text(dialogs.Opened[0]));
                 Assert.Equal(new[] { typeof(DownloadEstimateForm), typeof(DownloadDriverProgressForm) }, dialogs.Opened.Skip(1).Select(dialog => dialog.GetType()));
                 Assert.Equal("Driver package stand-in: MODBUS 7.01.02.003\n", File.ReadAllText(Path.Combine(downloads, "MODBUS.pkg")));
+                Assert.False(File.Exists(Path.Combine(Environment.CurrentDirectory, DownLoadDriver.DownLoadProgressFileName)));
                 Assert.Empty(form.Controls["driverDescriptionsPanel"].Controls);
             }
         }
