@@ -224,6 +224,12 @@ namespace Torleren.DownloadDriverUtilities
 				                              	this.openFolderButton.Enabled = true;
 				                              }));
 			}
+			catch (ThreadAbortException)
+			{
+				// Only Cancel aborts the worker, and Cancel closes the form, so the worker leaves it
+				// alone. The runtime raises the abort again at the end of this block, which ends the
+				// thread.
+			}
 			catch
 			{
 				// Any failure resets the bar to zero and swaps the heading to the error text. The

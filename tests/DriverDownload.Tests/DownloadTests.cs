@@ -23,19 +23,6 @@ namespace DriverDownload.Tests
         }
 
         [Fact]
-        public void NextStartOffersTheDriversOfACancelledDownloadSelected()
-        {
-            using (DriverUpdateForm form = startAfterCancel("MODBUS RemoteIsLatest", "ABB NotInstalled"))
-            {
-                var rows = form.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>().SelectMany(banner => banner.Controls.OfType<DriverDescriptionUserControl>());
-                Assert.Equal(new[] { "ABB", "MODBUS" }, rows.Select(row => row.DriverDetails.Name));
-                Assert.All(rows, row => Assert.True(row.DriverSelected));
-                Assert.Equal("The driver download was interrupted.", form.Controls["downloadLabel"].Text);
-                Assert.False(File.Exists(Path.Combine(Environment.CurrentDirectory, DownLoadDriver.DownLoadProgressFileName)));
-            }
-        }
-
-        [Fact]
         public void BannerHeadingCollapsesAndExpandsItsGroupAndTheFormMovesWhatLiesBelow()
         {
             using (DriverUpdateForm form = startAfterCancel("ABB NotInstalled", "ALLENBRADLEY NotInstalled", "MODBUS RemoteIsLatest"))

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Torleren.DownloadDriverUtilities;
 using Torleren.Security;
@@ -71,6 +73,84 @@ namespace DriverDownload.Tests
                 Assert.Equal("Driver package stand-in: MODBUS 7.01.02.003\n", File.ReadAllText(Path.Combine(downloads, "MODBUS.pkg")));
                 Assert.False(File.Exists(Path.Combine(Environment.CurrentDirectory, DownLoadDriver.DownLoadProgressFileName)));
                 Assert.Empty(form.Controls["driverDescriptionsPanel"].Controls);
+            }
+        }
+
+        [Fact]
+        public void CancelDuringADownloadLeavesTheClosedDialogAloneKeepsTheListAndTheNextStartOffersItsDrivers()
+        {
+            string downloads = Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "cancel")).FullName;
+            File.WriteAllText(Path.Combine(downloads, "ALLENBRADLEY.pkg"), "An earlier download\n");
+            AppSettingsManager.GetInstance().SetValue("DownloadDriverLocation", downloads);
+            List<object> unhandled = new List<object>();
+            UnhandledExceptionEventHandler watch = (sender, e) => unhandled.Add(e.ExceptionObject);
+            AppDomain.CurrentDomain.UnhandledException += watch;
+            ManualResetEvent held = new ManualResetEvent(false), release = new ManualResetEvent(false);
+            Thread worker = null;
+            try
+            {
+                using (DriverUpdateForm form = scan("demo", "demo-password"))
+                using (Dialogs dialogs = new Dialogs(dialog => cancelWhileTheReplacePromptHoldsTheWorker(dialog, held, release, thread => worker = thread)))
+                {
+                    var rows = form.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>().SelectMany(banner => banner.Controls.OfType<DriverDescriptionUserControl>());
+                    foreach (DriverDescriptionUserControl row in rows.Where(row => row.DriverDetails.Name == "ALLENBRADLEY" || row.DriverDetails.Name == "MODBUS"))
+                    {
+                        ((CheckBox)row.Controls["selectedCheckBox"]).Checked = true;
+                    }
+                    ((Button)form.Controls["downloadDriversButton"]).PerformClick();
+                    // The progress dialog has closed: only now may the aborted worker go on.
+                    release.Set();
+                    Assert.True(worker.Join(10000));
+                    Assert.Empty(unhandled);
+                    Assert.Equal(4, rows.Count());
+                }
+                using (DriverUpdateForm next = new DriverUpdateForm())
+                {
+                    var rows = next.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>().SelectMany(banner => banner.Controls.OfType<DriverDescriptionUserControl>());
+                    Assert.Equal(new[] { "ALLENBRADLEY", "MODBUS" }, rows.Select(row => row.DriverDetails.Name));
+                    Assert.All(rows, row => Assert.True(row.DriverSelected));
+                    Assert.StartsWith("The driver download was interrupted.", next.Controls["downloadLabel"].Text);
+                    Assert.False(File.Exists(Path.Combine(Environment.CurrentDirectory, DownLoadDriver.DownLoadProgressFileName)));
+                }
+            }
+            finally
+            {
+                release.Set();
+                // The abort ended the replace prompt's modal loop but left the prompt among the open forms.
+                foreach (FileReplaceForm prompt in Application.OpenForms.OfType<FileReplaceForm>().ToArray())
+                {
+                    prompt.Dispose();
+                }
+                AppDomain.CurrentDomain.UnhandledException -= watch;
+            }
+        }
+
+        /// <summary>
+        /// OK to the estimate. When the worker shows the replace prompt, it is held in a finally block, where an
+        /// abort waits too, and the progress dialog's Cancel is clicked.
+        /// </summary>
+        private static void cancelWhileTheReplacePromptHoldsTheWorker(Form dialog, ManualResetEvent held, ManualResetEvent release, Action<Thread> worker)
+        {
+            if (dialog is DownloadEstimateForm)
+            {
+                dialog.DialogResult = DialogResult.OK;
+            }
+            else if (dialog is FileReplaceForm)
+            {
+                dialog.BeginInvoke(new MethodInvoker(delegate
+                {
+                    worker(Thread.CurrentThread);
+                    try
+                    {
+                        held.Set();
+                    }
+                    finally
+                    {
+                        release.WaitOne();
+                    }
+                }));
+                Assert.True(held.WaitOne(10000));
+                Dialogs.Click(Application.OpenForms.OfType<DownloadDriverProgressForm>().Single().Controls["cancelButton"]);
             }
         }
 
