@@ -281,10 +281,25 @@ namespace DriverDownload
             {
                 detailsCollection = new Utilities.DriverDetailsCollection();
                 XmlSerializer serializer = new XmlSerializer(typeof(DriverDetailsCollection));
-                FileStream fs = new FileStream(path, FileMode.Open);
-                detailsCollection = (DriverDetailsCollection)serializer.Deserialize(fs);
-                fs.Close();
-                File.Delete(path);
+                FileStream fs = null;
+                try
+                {
+                    fs = new FileStream(path, FileMode.Open);
+                    detailsCollection = (DriverDetailsCollection)serializer.Deserialize(fs);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(this, string.Format(resourceManager.GetString("UnableToInterpretFileErrorMessage"), "\n") + "\n" + ex.Message, resourceManager.GetString("MainTitle"), MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                    return;
+                }
+                finally
+                {
+                    if (fs != null)
+                    {
+                        fs.Close();
+                    }
+                    File.Delete(path);
+                }
                 downloadLabel.ForeColor = Color.Red;
                 downloadLabel.Text = detailsCollection.DownloadDescription;
                 populatePanel(detailsCollection, true);
@@ -473,7 +488,7 @@ namespace DriverDownload
                 }
                 Cursor.Current = Cursors.WaitCursor;
                 StringBuilder url = new StringBuilder(appSettingsManager.GetValue("DriverDescriptionURL"));
-                url.AppendFormat("?user={0}&pass={1}", _userName, sBuilder.ToString());
+                url.AppendFormat("?user={0}&pass={1}", Uri.EscapeDataString(_userName), sBuilder.ToString());
                 string outputFileName = System.IO.Path.Combine(Environment.CurrentDirectory, DriverDescriptionFileName);
                 // Delete the resume file as we are on a fresh search.
                 string resumeFileName = System.IO.Path.Combine(Environment.CurrentDirectory, "DownLoadProgress.xml");

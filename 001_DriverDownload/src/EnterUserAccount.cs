@@ -195,6 +195,7 @@ namespace DriverDownload
 
             p.StartInfo.FileName = "http://www.scada-vendor.example/index.php?option=com_user_extended&task=lostPassword";
             p.Start();
+            p.Close();
         }
 
         // Called when the dialog has been shown. We need to take the focus

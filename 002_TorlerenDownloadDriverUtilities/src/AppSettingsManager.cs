@@ -24,9 +24,9 @@ namespace Torleren.DownloadDriverUtilities
 	public class AppSettingsManager
 	{
 		/// <summary>
-		/// An empty or null name means the per-user default file. When that file does not exist
+		/// An empty or null name means the per-user default file. When the file does not exist
 		/// yet, the application's own config is loaded as the starting content. fileName is then
-		/// pointed back at the per-user path, so Save writes there and never over the application
+		/// pointed back at the file asked for, so Save writes there and never over the application
 		/// config.
 		/// </summary>
 		protected AppSettingsManager(string fileName)
@@ -53,7 +53,7 @@ namespace Torleren.DownloadDriverUtilities
 				{
 					load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
 					// This must follow load, because load sets fileName to the path it read.
-					this.fileName = defaultFileName;
+					this.fileName = fileName;
 				}
 				catch(Exception ex)
 				{
@@ -205,9 +205,9 @@ namespace Torleren.DownloadDriverUtilities
 			if (settingElementNode != null)
 			{
 				settingValue = ((XmlElement)settingElementNode).GetAttribute("value");
-				// GetAttribute never returns null, so defaultValue applies only when the key
-				// element itself is missing.
-				if (settingValue != null)
+				// GetAttribute returns an empty string for a value that is absent or empty, and
+				// defaultValue applies then too.
+				if (settingValue.Length != 0)
 				{
 					value = this.decodeCommas(settingValue);
 				}
@@ -573,8 +573,11 @@ namespace Torleren.DownloadDriverUtilities
 		{
 			if (modified)
 			{
-				// Reloading also clears modified and resets fileName to the path being reloaded.
-				this.load(this.fileName);
+				// Reloading also clears modified. A file not saved yet starts again from the
+				// application's own config, as in the constructor, and fileName stays the same.
+				string managedFileName = this.fileName;
+				this.load(File.Exists(managedFileName) ? managedFileName : AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+				this.fileName = managedFileName;
 			}
 		}
 

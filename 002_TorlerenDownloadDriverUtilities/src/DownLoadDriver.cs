@@ -197,6 +197,12 @@ namespace Torleren.DownloadDriverUtilities
                     fs.Close();
                 }
             }
+            catch
+            {
+                //any other failure, such as writing the progress file, is no completion either
+                this.DownLoadCancelled = true;
+                throw;
+            }
             finally
             {
                 //if download hasnt been cancelled then it must have completed successfully

@@ -65,9 +65,12 @@ namespace Torleren.DownloadDriverUtilities
 		{
 			if( disposing )
 			{
-				if(components != null)
+				if (timer != null)
 				{
 					timer.Dispose();
+				}
+				if(components != null)
+				{
 					components.Dispose();
 				}
 			}
@@ -164,6 +167,25 @@ namespace Torleren.DownloadDriverUtilities
 			// moving while one large file is downloading.
 			timer = new System.Threading.Timer(timerDelegate, null, 500, 500);
 		}
+
+		protected override void OnClosing(CancelEventArgs e)
+		{
+			base.OnClosing (e);
+
+			// Closing the form, by its title bar too, stops the timer and a running download as
+			// Cancel does, so neither calls into the closed form.
+			if (timer != null)
+			{
+				timer.Dispose();
+			}
+
+			if (!downLoadDriver.DownLoadComplete)
+			{
+				downLoadDriver.DownLoadCancelled = true;
+				downLoadDriver.DownLoadComplete = true;
+				myThread.Abort();
+			}
+		}
 		#endregion
 		
 		#region Properties
@@ -226,9 +248,9 @@ namespace Torleren.DownloadDriverUtilities
 			}
 			catch (ThreadAbortException)
 			{
-				// Only Cancel aborts the worker, and Cancel closes the form, so the worker leaves it
-				// alone. The runtime raises the abort again at the end of this block, which ends the
-				// thread.
+				// Only Cancel or closing the form aborts the worker, and the form is then closed, so
+				// the worker leaves it alone. The runtime raises the abort again at the end of this
+				// block, which ends the thread.
 			}
 			catch
 			{
@@ -305,6 +327,7 @@ namespace Torleren.DownloadDriverUtilities
 			// If no download folder is stored, explorer starts with an empty argument.
 			myProcess.StartInfo.Arguments = settingsManager.GetValue("DownloadDriverLocation",string.Empty);
 			myProcess.Start();
+			myProcess.Close();
 			if (timer != null)
 			{
 				timer.Dispose();

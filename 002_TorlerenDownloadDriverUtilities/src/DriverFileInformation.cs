@@ -305,7 +305,9 @@ namespace Torleren.DownloadDriverUtilities
 						// in enumeration order decides the result.
 						if (Regex.IsMatch(subKey, versionFormat))
 						{
-							string dest = (string)regKey.OpenSubKey(subKey).GetValue(installPathValueName);
+							RegistryKey versionKey = regKey.OpenSubKey(subKey);
+							string dest = (string)versionKey.GetValue(installPathValueName);
+							versionKey.Close();
 							if (!String.IsNullOrEmpty(dest) && File.Exists(Path.Combine(dest, @"bin/torleren32.exe")))
 							{
 								result = Path.Combine(dest, @"bin");

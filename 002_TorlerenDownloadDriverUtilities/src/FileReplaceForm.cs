@@ -77,7 +77,7 @@ namespace Torleren.DownloadDriverUtilities
             this.fileNameMessageLabel.Text = string.Format( this.fileNameMessage,
                 appSettingsManager.GetValue( "DownloadDriverLocation" ), System.IO.Path.GetFileName( this.downloadDriverInfo.FileName ) );
             FileInfo fileInfo = new System.IO.FileInfo( this.existingFileName );
-            float sizeInKb = fileInfo.Length / 1000;
+            float sizeInKb = (float)fileInfo.Length / 1000;
             this.existingFilelabel.Text = sizeInKb.ToString() + "kb\n" + resourceManager.GetString( "Modified" ) +
                 fileInfo.LastWriteTime.ToString( "f", DateTimeFormatInfo.InvariantInfo );
 

@@ -23,6 +23,28 @@ namespace DriverDownload.Tests
         }
 
         [Fact]
+        public void AnUnreadableResumeFileIsReportedAndRemovedAndTheWindowStartsEmpty()
+        {
+            string resume = Path.Combine(Environment.CurrentDirectory, DownLoadDriver.DownLoadProgressFileName);
+            File.WriteAllText(resume, "<DriverDetailsCollection");
+            try
+            {
+                using (Dialogs dialogs = new Dialogs())
+                using (DriverUpdateForm form = new DriverUpdateForm())
+                {
+                    Assert.StartsWith("The driver list could not be read.\nScan PC again", Dialogs.Text(dialogs.Opened.Single()));
+                    Assert.False(File.Exists(resume));
+                    Assert.Empty(form.Controls["driverDescriptionsPanel"].Controls);
+                }
+            }
+            finally
+            {
+                // Left behind, it would stop every later start at the message.
+                File.Delete(resume);
+            }
+        }
+
+        [Fact]
         public void BannerHeadingCollapsesAndExpandsItsGroupAndTheFormMovesWhatLiesBelow()
         {
             using (DriverUpdateForm form = startAfterCancel("ABB NotInstalled", "ALLENBRADLEY NotInstalled", "MODBUS RemoteIsLatest"))

@@ -4,6 +4,9 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Torleren.DownloadDriverUtilities;
@@ -122,6 +125,74 @@ namespace DriverDownload.Tests
                     prompt.Dispose();
                 }
                 AppDomain.CurrentDomain.UnhandledException -= watch;
+            }
+        }
+
+        [Fact]
+        public void ClosingTheProgressDialogDuringADownloadStopsItAsCancelDoesAndTheNextStartOffersItsDriver()
+        {
+            AppSettingsManager.GetInstance().SetValue("DownloadDriverLocation", Path.Combine(Environment.CurrentDirectory, "close"));
+            List<object> unhandled = new List<object>();
+            UnhandledExceptionEventHandler watch = (sender, e) => unhandled.Add(e.ExceptionObject);
+            AppDomain.CurrentDomain.UnhandledException += watch;
+            // The package download goes to a listener that never answers, so it is still running when the dialog closes.
+            TcpListener stall = new TcpListener(IPAddress.Loopback, 0);
+            stall.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            Thread worker = null;
+            try
+            {
+                using (DriverUpdateForm form = scan("demo", "demo-password"))
+                {
+                    WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)stall.LocalEndpoint).Port);
+                    using (Dialogs dialogs = new Dialogs(dialog => closeOnceTheDownloadStalls(dialog, stall, thread => worker = thread)))
+                    {
+                        DriverDescriptionUserControl modbus = form.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>()
+                            .SelectMany(banner => banner.Controls.OfType<DriverDescriptionUserControl>()).Single(row => row.DriverDetails.Name == "MODBUS");
+                        ((CheckBox)modbus.Controls["selectedCheckBox"]).Checked = true;
+                        ((Button)form.Controls["downloadDriversButton"]).PerformClick();
+                    }
+                    Assert.True(worker.Join(10000));
+                    // Long enough for the progress timer to tick once more.
+                    Thread.Sleep(1000);
+                    Assert.Empty(unhandled);
+                    Assert.True(form.Controls["downloadDriversButton"].Visible);
+                }
+                using (DriverUpdateForm next = new DriverUpdateForm())
+                {
+                    var rows = next.Controls["driverDescriptionsPanel"].Controls.OfType<BannerUserControl>().SelectMany(banner => banner.Controls.OfType<DriverDescriptionUserControl>());
+                    Assert.Equal(new[] { "MODBUS" }, rows.Select(row => row.DriverDetails.Name));
+                }
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                stall.Stop();
+                AppDomain.CurrentDomain.UnhandledException -= watch;
+            }
+        }
+
+        /// <summary>OK to the estimate; once the download has reached the stalled listener, the progress dialog is closed as by its title bar.</summary>
+        private static void closeOnceTheDownloadStalls(Form dialog, TcpListener stall, Action<Thread> worker)
+        {
+            if (dialog is DownloadEstimateForm)
+            {
+                dialog.DialogResult = DialogResult.OK;
+            }
+            else if (dialog is DownloadDriverProgressForm)
+            {
+                System.Windows.Forms.Timer wait = new System.Windows.Forms.Timer();
+                wait.Interval = 100;
+                wait.Tick += delegate
+                {
+                    if (stall.Pending())
+                    {
+                        wait.Dispose();
+                        worker((Thread)typeof(DownloadDriverProgressForm).GetField("myThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog));
+                        dialog.Close();
+                    }
+                };
+                wait.Start();
             }
         }
 

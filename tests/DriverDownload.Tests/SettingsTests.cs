@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Reflection;
 using Torleren.DownloadDriverUtilities;
 using Xunit;
 
@@ -16,6 +19,35 @@ namespace DriverDownload.Tests
             // HasSettingChanged compares with a new instance loaded from the saved file.
             Assert.False(settings.HasSettingChanged("DownloadDriverLocation"));
             Assert.Equal("/data/drivers, new", settings.GetValue("DownloadDriverLocation", string.Empty));
+        }
+
+        [Fact]
+        public void AFileNotWrittenYetStartsFromTheProgramsConfigKeepsItsNameRejectsChangesAndIsSavedThere()
+        {
+            FieldInfo shared = typeof(AppSettingsManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+            object perUser = shared.GetValue(null);
+            string folder = Path.Combine(Environment.CurrentDirectory, "own-settings");
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            string file = Path.Combine(folder, "DriverDownload.exe.config");
+            try
+            {
+                AppSettingsManager settings = AppSettingsManager.GetInstance(file);
+                Assert.Equal(file, settings.FileName);
+                settings.SetValue("DisplayBetas", "Unchecked");
+                Assert.Same(settings, AppSettingsManager.GetInstance(file));
+                settings.RejectChanges();
+                Assert.Equal("Checked", settings.GetValue("DisplayBetas"));
+                settings.SetValue("DisplayBetas", "Unchecked");
+                settings.Save();
+                Assert.Contains("\"DisplayBetas\" value=\"Unchecked\"", File.ReadAllText(file));
+            }
+            finally
+            {
+                shared.SetValue(null, perUser);
+            }
         }
 
         [Fact]
