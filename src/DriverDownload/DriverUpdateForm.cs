@@ -44,7 +44,7 @@ namespace DriverDownload
             downloadDriversButton.Hide();
             appSettingsManager = AppSettingsManager.GetInstance();
             checkDriverDownloadLocation();
-            checkPreviousDownloadInterupted();
+            checkPreviousDownloadInterrupted();
 
         }
         
@@ -274,7 +274,7 @@ namespace DriverDownload
             }
         }
 
-        private void checkPreviousDownloadInterupted()
+        private void checkPreviousDownloadInterrupted()
         {
             string path = System.IO.Path.Combine(Environment.CurrentDirectory, "DownLoadProgress.xml");
             if (File.Exists(path))

@@ -114,8 +114,8 @@ namespace Torleren.DownloadDriverUtilities
                 WebClient client = new WebClient();
                 //create the current status of the driverdetails so we can save this file
                 //to disk
-                DriverDetailsCollection currenStatus = new DriverDetailsCollection();
-                currenStatus.DownloadDescription = this.driverDetails.DownloadDescription;
+                DriverDetailsCollection currentStatus = new DriverDetailsCollection();
+                currentStatus.DownloadDescription = this.driverDetails.DownloadDescription;
                 ArrayList notDownloadedList = new ArrayList();
                 notDownloadedList.AddRange( this.driverDetails.DriverDetails );
                 //loop through the driver details
@@ -188,11 +188,11 @@ namespace Torleren.DownloadDriverUtilities
 
                     //remove the driver from the list of not downloaded but still needing to be downloaded
                     notDownloadedList.Remove( currentDriver );
-                    currenStatus.DriverDetails = (DriverInformation[])notDownloadedList.ToArray( typeof( DriverInformation ) );
+                    currentStatus.DriverDetails = (DriverInformation[])notDownloadedList.ToArray( typeof( DriverInformation ) );
 
                     fs = new FileStream( xmlFile, FileMode.Create );
                     //do the serialization
-                    serializer.Serialize( fs, currenStatus );
+                    serializer.Serialize( fs, currentStatus );
                     //close the stream as soon as serialisation is complete
                     fs.Close();
                 }

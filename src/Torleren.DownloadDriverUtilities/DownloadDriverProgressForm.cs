@@ -21,7 +21,7 @@ namespace Torleren.DownloadDriverUtilities
 		private DownLoadDriver downLoadDriver;
 		private System.Windows.Forms.Button openFolderButton;
 		private System.Windows.Forms.Button cancelButton;
-		private System.Threading.Thread myThread;
+		private System.Threading.Thread downloadThread;
 		private AppSettingsManager settingsManager = AppSettingsManager.GetInstance();
 		private static ResourceManager resourceManager = new ResourceManager("Torleren.DownloadDriverUtilities.Resources.Strings", typeof(DownloadDriverProgressForm).Assembly);
 		private TimerCallback timerDelegate;
@@ -159,9 +159,9 @@ namespace Torleren.DownloadDriverUtilities
 			// stays responsive. Being a background thread, it does not keep the process alive
 			// after the form closes.
 			ThreadStart delegat = new ThreadStart(BeginDownLoad);
-			myThread = new System.Threading.Thread(delegat);
-			myThread.IsBackground = true;
-			myThread.Start();
+			downloadThread = new System.Threading.Thread(delegat);
+			downloadThread.IsBackground = true;
+			downloadThread.Start();
 
 			// Every 500 ms the bar creeps one unit inside the current driver's band, so it keeps
 			// moving while one large file is downloading.
@@ -183,7 +183,7 @@ namespace Torleren.DownloadDriverUtilities
 			{
 				downLoadDriver.DownLoadCancelled = true;
 				downLoadDriver.DownLoadComplete = true;
-				myThread.Abort();
+				downloadThread.Abort();
 			}
 		}
 		#endregion
@@ -285,7 +285,7 @@ namespace Torleren.DownloadDriverUtilities
 				downLoadDriver.DownLoadCancelled = true;
 				this.cancelButton.Text = "Close";
 				downLoadDriver.DownLoadComplete = true;
-				myThread.Abort();
+				downloadThread.Abort();
 			}
 
 			this.Close();
@@ -322,12 +322,12 @@ namespace Torleren.DownloadDriverUtilities
 
 		private void openFolderButton_Click(object sender, System.EventArgs e)
 		{
-			Process myProcess = new Process();
-			myProcess.StartInfo.FileName = "explorer";
+			Process explorerProcess = new Process();
+			explorerProcess.StartInfo.FileName = "explorer";
 			// If no download folder is stored, explorer starts with an empty argument.
-			myProcess.StartInfo.Arguments = settingsManager.GetValue("DownloadDriverLocation",string.Empty);
-			myProcess.Start();
-			myProcess.Close();
+			explorerProcess.StartInfo.Arguments = settingsManager.GetValue("DownloadDriverLocation",string.Empty);
+			explorerProcess.Start();
+			explorerProcess.Close();
 			if (timer != null)
 			{
 				timer.Dispose();

@@ -12,7 +12,7 @@ namespace Torleren.DownloadDriverUtilities
     /// </summary>
     public class WinAPI
     {
-        public const int WS_SHOWNORMAL = 1;
+        public const int SW_SHOWNORMAL = 1;
         [DllImport( "User32.dll" )]
         public static extern bool ShowWindowAsync( IntPtr hWnd, int cmdShow );
         [DllImport( "User32.dll" )]

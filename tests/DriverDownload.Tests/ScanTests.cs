@@ -188,7 +188,7 @@ namespace DriverDownload.Tests
                     if (stall.Pending())
                     {
                         wait.Dispose();
-                        worker((Thread)typeof(DownloadDriverProgressForm).GetField("myThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog));
+                        worker((Thread)typeof(DownloadDriverProgressForm).GetField("downloadThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog));
                         dialog.Close();
                     }
                 };
