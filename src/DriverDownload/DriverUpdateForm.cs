@@ -207,7 +207,7 @@ namespace DriverDownload
                 {
                     if (process.Id != currentProcess.Id)
                     {
-                        Utilities.WinAPI.ShowWindowAsync(process.MainWindowHandle, 1);
+                        Utilities.WinAPI.ShowWindowAsync(process.MainWindowHandle, Utilities.WinAPI.SW_SHOWNORMAL);
                         Utilities.WinAPI.SetForegroundWindow(process.MainWindowHandle);
                     }
                 }
@@ -276,7 +276,7 @@ namespace DriverDownload
 
         private void checkPreviousDownloadInterrupted()
         {
-            string path = System.IO.Path.Combine(Environment.CurrentDirectory, "DownLoadProgress.xml");
+            string path = System.IO.Path.Combine(Environment.CurrentDirectory, DownLoadDriver.DownLoadProgressFileName);
             if (File.Exists(path))
             {
                 detailsCollection = new Utilities.DriverDetailsCollection();
@@ -491,7 +491,7 @@ namespace DriverDownload
                 url.AppendFormat("?user={0}&pass={1}", Uri.EscapeDataString(_userName), sBuilder.ToString());
                 string outputFileName = System.IO.Path.Combine(Environment.CurrentDirectory, DriverDescriptionFileName);
                 // Delete the resume file as we are on a fresh search.
-                string resumeFileName = System.IO.Path.Combine(Environment.CurrentDirectory, "DownLoadProgress.xml");
+                string resumeFileName = System.IO.Path.Combine(Environment.CurrentDirectory, DownLoadDriver.DownLoadProgressFileName);
                 if (File.Exists(resumeFileName))
                 {
                     File.Delete(resumeFileName);

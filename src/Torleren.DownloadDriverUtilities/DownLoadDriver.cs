@@ -216,7 +216,7 @@ namespace Torleren.DownloadDriverUtilities
             }
         }
 
-        #region #region Calling the events
+        #region Calling the events
         private void onDownloadDriver( DownLoadingDriverEventArgs e )
         {
             if ( DownloadingDriver != null )

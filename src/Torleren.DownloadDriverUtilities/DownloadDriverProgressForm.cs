@@ -158,8 +158,7 @@ namespace Torleren.DownloadDriverUtilities
 			// Downloading runs on its own thread so the form keeps painting and the Cancel button
 			// stays responsive. Being a background thread, it does not keep the process alive
 			// after the form closes.
-			ThreadStart delegat = new ThreadStart(BeginDownLoad);
-			downloadThread = new System.Threading.Thread(delegat);
+			downloadThread = new System.Threading.Thread(new ThreadStart(BeginDownLoad));
 			downloadThread.IsBackground = true;
 			downloadThread.Start();
 

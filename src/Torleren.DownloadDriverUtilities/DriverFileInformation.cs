@@ -228,8 +228,7 @@ namespace Torleren.DownloadDriverUtilities
 			// The INI value is read into a 255-character buffer, so longer values come back cut
 			// short.
 			StringBuilder temp = new StringBuilder(255);
-			int i = GetPrivateProfileString(Section, Key, "", temp,
-			                                255, path);
+			GetPrivateProfileString(Section, Key, "", temp, 255, path);
 			return temp.ToString();
 		}
 
